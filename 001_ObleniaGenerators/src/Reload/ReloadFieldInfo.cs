@@ -1,0 +1,19 @@
+namespace Oblenia.Generators.Reload
+{
+    /// <summary>
+    /// Holds one read-only field as source text, not as symbols, so instances carry no compilation
+    /// state.
+    /// </summary>
+    public class ReloadFieldInfo
+    {
+        public string Name { get; }
+        public string Initializer { get; }
+        public string TypeNameSpace { get; }
+        public ReloadFieldInfo(string name, string initializer, string typeNameSpace)
+        {
+            Name = name;
+            Initializer = initializer;
+            TypeNameSpace = typeNameSpace;
+        }
+    }
+}
