@@ -24,6 +24,23 @@ internal partial class InspectorOnlyAnalyzer : DiagnosticAnalyzer
         );
 
     /// <summary>
+    /// Every kind that is an assignment expression: = and the compound forms such as +=.
+    /// </summary>
+    private static readonly SyntaxKind[] AssignmentKinds = System.Enum.GetValues(typeof(SyntaxKind))
+        .Cast<SyntaxKind>()
+        .Where(SyntaxFacts.IsAssignmentExpression)
+        .ToArray();
+
+    public override void Initialize(AnalysisContext ctx)
+    {
+        ctx.ConfigureGeneratedCodeAnalysis(GeneratedCodeAnalysisFlags.ReportDiagnostics);
+        ctx.EnableConcurrentExecution();
+
+        ctx.RegisterSyntaxNodeAction(CheckForAssignments, AssignmentKinds);
+        ctx.RegisterSymbolAction(EnsureSerialized, SymbolKind.Field);
+    }
+
+    /// <summary>
     /// Reports an assignment to a field marked with the attribute unless it sits in a parameterless
     /// Reset method or inside a field declaration.
     /// </summary>

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CodeActions;
+using Microsoft.CodeAnalysis.CodeFixes;
+using Xunit;
+
+namespace Oblenia.Tests;
+
+public class ReloadTests
+{
+    private const string NotPartial = @"using Oblenia.Generators;
+[Reload] public class Plain { }
+[Reload] class Bare { }
+[Reload] public partial class Fine { }
+public class Unmarked { }
+";
+
+    [Fact]
+    public void AnalyzerReportsReloadClassThatIsNotPartial()
+    {
+        Assert.Equal(new[] { "REL001 Plain", "REL001 Bare" }, Harness.Located(Harness.Analyze(NotPartial)));
+    }
+
+    [Fact]
+    public async Task CodeFixMakesEveryReportedClassPartial()
+    {
+        var document = new AdhocWorkspace().AddProject("User", LanguageNames.CSharp).AddDocument("User.cs", NotPartial);
+        var diagnostics = Harness.Analyze((await document.GetSyntaxTreeAsync())!);
+        var fix = Harness.Find<CodeFixProvider>("ObleniaGenerators", typeof(ExportCodeFixProviderAttribute)).Single();
+        var actions = new List<CodeAction>();
+        await fix.RegisterCodeFixesAsync(new CodeFixContext(document, diagnostics[0], (action, _) => actions.Add(action), default));
+        Assert.Equal("Type must be partial", actions.Single().Title);
+
+        var fixAll = await fix.GetFixAllProvider()!.GetFixAsync(new FixAllContext(document, fix, FixAllScope.Document,
+            actions[0].EquivalenceKey, fix.FixableDiagnosticIds, new Diagnostics(diagnostics), default));
+        var operations = await fixAll!.GetOperationsAsync(default);
+        var fixedDocument = operations.OfType<ApplyChangesOperation>().Single().ChangedSolution.GetDocument(document.Id)!;
+
+        Assert.Equal(NotPartial
+                .Replace("public class Plain", "public partial class Plain")
+                .Replace("[Reload] class Bare", "[Reload] partial class Bare"),
+            (await fixedDocument.GetTextAsync()).ToString());
+    }
+
+    /// <summary>
+    /// Hands the analyzer's diagnostics to fix-all, as the IDE does.
+    /// </summary>
+    private class Diagnostics : FixAllContext.DiagnosticProvider
+    {
+        private readonly IEnumerable<Diagnostic> all;
+
+        public Diagnostics(IEnumerable<Diagnostic> all) => this.all = all;
+
+        public override Task<IEnumerable<Diagnostic>> GetDocumentDiagnosticsAsync(Document document, CancellationToken token) => Task.FromResult(all);
+
+        public override Task<IEnumerable<Diagnostic>> GetProjectDiagnosticsAsync(Project project, CancellationToken token) => Task.FromResult(all);
+
+        public override Task<IEnumerable<Diagnostic>> GetAllDiagnosticsAsync(Project project, CancellationToken token) => Task.FromResult(all);
+    }
+}
