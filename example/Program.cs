@@ -11,6 +11,8 @@ namespace Example
     {
         [ObservableProperty(false)] private int health = 100;
         [ObservableProperty(true)] private string name;
+
+        public void Rename(string newName) => Name = newName;
     }
 
     [Reload]
@@ -42,6 +44,7 @@ namespace Example
             player.Health = 90;
             player.Health = 90;
             player.Health = 75;
+            player.Rename("Ada");
 
             Score.total = 42;
             Score.lastPlayer = "Ada";

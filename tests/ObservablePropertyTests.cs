@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
 using Xunit;
 
 namespace Oblenia.Tests;
@@ -16,19 +20,64 @@ namespace Game.Units
     public partial class Player
     {
         [ObservableProperty(false)] private int health;
+        [ObservableProperty(false)] private System.Text.StringBuilder log;
     }
 }");
         Assert.Empty(diagnostics);
         dynamic player = Activator.CreateInstance(Harness.Load(output).GetType("Game.Units.Player")!)!;
         var raised = new List<int>();
         player.OnHealthChanged += (Action<int>)raised.Add;
+        var logs = new List<StringBuilder>();
+        player.OnLogChanged += (Action<StringBuilder>)logs.Add;
 
         player.Health = 90;
         player.Health = 90;
         player.Health = 75;
+        // Not equatable, and null at first.
+        var log = new StringBuilder();
+        player.Log = log;
+        player.Log = log;
 
         Assert.Equal(new[] { 90, 75 }, raised);
         Assert.Equal(75, player.Health);
+        Assert.Equal(new[] { log }, logs);
+    }
+
+    [Fact]
+    public void PrivateSetterIsOnlyForItsClass()
+    {
+        var (output, _) = Harness.Generate(@"
+using Oblenia.Generators;
+public partial class Player
+{
+    [ObservableProperty(true)] private string name;
+    public void Rename(string newName) => Name = newName;
+}");
+        var outside = output.AddSyntaxTrees(CSharpSyntaxTree.ParseText("class Outside { void Set(Player p) => p.Name = \"Bob\"; }"));
+        Assert.Equal(new[] { "CS0272" }, outside.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => d.Id));
+
+        dynamic player = Activator.CreateInstance(Harness.Load(output).GetType("Player")!)!;
+        var raised = new List<string>();
+        player.OnNameChanged += (Action<string>)raised.Add;
+        player.Rename("Ada");
+
+        Assert.Equal(new[] { "Ada" }, raised);
+    }
+
+    [Fact]
+    public void FailureIsReportedAsOneError()
+    {
+        const string player = @"
+    public partial class Player
+    {
+        [Oblenia.Generators.ObservableProperty(false)] private int health;
+    }";
+        var (_, diagnostics) = Harness.Generate("namespace A {" + player + "}", "namespace B {" + player + "}");
+
+        var error = Assert.Single(diagnostics);
+        Assert.Equal("ObservableProperty", error.Id);
+        Assert.Equal(DiagnosticSeverity.Error, error.Severity);
+        Assert.Contains("Player.Health.g.cs", error.GetMessage());
     }
 
     [Fact]

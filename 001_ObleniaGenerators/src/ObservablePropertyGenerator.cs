@@ -76,8 +76,8 @@ namespace Oblenia.Generators
             }
             catch (Exception e)
             {
-                var exception = Diagnostic.Create("Oblenia.Generators", "ObservableProperty",
-                    e.ToString(), DiagnosticSeverity.Error, DiagnosticSeverity.Error, true, 3);
+                var exception = Diagnostic.Create("ObservableProperty", "Oblenia.Generators",
+                    e.ToString(), DiagnosticSeverity.Error, DiagnosticSeverity.Error, true, 0);
                 ctx.ReportDiagnostic(exception);
             }
         }

@@ -28,7 +28,7 @@ namespace Oblenia.Generators
         public " + info.Type + " " + info.PropertyName + @"
         {
             get => " + info.Name + @";
-            set
+            " + (info.IsPrivateSet ? "private " : "") + @"set
             {
                 if(" + ToEqualityString(info.Name, info.IsEquatable) + @")
                     return;
@@ -43,10 +43,11 @@ namespace Oblenia.Generators
     }
     
     /// <summary>
-    /// Equatable and special types compare with ==, others fall back to Equals on the stored field.
+    /// Equatable and special types compare with ==, others fall back to the static object.Equals,
+    /// which also holds while the stored field is null.
     /// </summary>
     private static string ToEqualityString(string name, bool isEquatable)
     {
-        return isEquatable ? $"{name} == value" : $"{name}.Equals(value)";
+        return isEquatable ? $"{name} == value" : $"object.Equals({name}, value)";
     }
 }
