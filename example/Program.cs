@@ -5,7 +5,7 @@ using Oblenia.Generators;
 using Oblenia.Utils;
 using UnityEngine;
 
-namespace Example
+namespace Example.Game
 {
     public partial class Player
     {
@@ -20,6 +20,7 @@ namespace Example
     {
         public static int total = 10;
         public static string lastPlayer;
+        public static readonly int limit = 99;
     }
 
     public class Weapon

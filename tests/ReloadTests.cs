@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CodeActions;
 using Microsoft.CodeAnalysis.CodeFixes;
+using UnityEngine;
 using Xunit;
 
 namespace Oblenia.Tests;
@@ -17,6 +20,52 @@ public class ReloadTests
 [Reload] public partial class Fine { }
 public class Unmarked { }
 ";
+
+    [Fact]
+    public void PlayStartResetsTheStaticFields()
+    {
+        var (output, diagnostics) = Harness.Generate(@"
+using Oblenia.Generators;
+namespace Game.Core
+{
+    [Reload]
+    public partial class Score
+    {
+        public static int total = 10;
+        public static string lastPlayer;
+        public static readonly int limit = 99;
+        public const int Max = 5;
+        public int round = 1;
+    }
+}");
+        Assert.Empty(diagnostics);
+        var type = Harness.Load(output).GetType("Game.Core.Score")!;
+        var score = Activator.CreateInstance(type)!;
+        type.GetField("total")!.SetValue(null, 42);
+        type.GetField("lastPlayer")!.SetValue(null, "Ada");
+        type.GetField("round")!.SetValue(score, 3);
+
+        type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
+            .Single(method => method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)))
+            .Invoke(null, null);
+
+        Assert.Equal(10, type.GetField("total")!.GetValue(null));
+        Assert.Null(type.GetField("lastPlayer")!.GetValue(null));
+        Assert.Equal(99, type.GetField("limit")!.GetValue(null));
+        Assert.Equal(3, type.GetField("round")!.GetValue(score));
+    }
+
+    [Fact]
+    public void FailureIsReportedAsOneError()
+    {
+        const string score = " [Oblenia.Generators.Reload] public partial class Score { public static int total; } }";
+        var (_, diagnostics) = Harness.Generate("namespace A {" + score, "namespace B {" + score);
+
+        var error = Assert.Single(diagnostics);
+        Assert.Equal("ReloadGen", error.Id);
+        Assert.Equal(DiagnosticSeverity.Error, error.Severity);
+        Assert.Contains("Score.Reload.g.cs", error.GetMessage());
+    }
 
     [Fact]
     public void AnalyzerReportsReloadClassThatIsNotPartial()

@@ -16,21 +16,20 @@ namespace Oblenia.Generators.Reload
         public ReloadClassInfo(ITypeSymbol symbol, ClassDeclarationSyntax classDeclaration, SemanticModel semanticModel)
         {
             Name = symbol.Name;
-            // ContainingNamespace.Name is only the last segment, so a class in A.B reports "B";
-            // the global namespace gives an empty name.
-            Namespace = symbol.ContainingNamespace.Name;
+            // The full dotted namespace, such as "A.B"; the global namespace gives an empty name.
+            Namespace = symbol.ContainingNamespace.IsGlobalNamespace ? "" : symbol.ContainingNamespace.ToDisplayString();
             AccessModifier = symbol.DeclaredAccessibility.ToString();
-            // Only fields carrying the readonly modifier are kept, in declaration order; static
-            // readonly fields are included too.
+            // Only static fields that a static method can assign are kept, in declaration order:
+            // readonly and const fields are left out.
             ReloadFields = classDeclaration.Members
-                .Where(member => member.IsKind(SyntaxKind.FieldDeclaration) && member.Modifiers.Any(mod => mod.IsKind(SyntaxKind.ReadOnlyKeyword)))
+                .Where(member => member.IsKind(SyntaxKind.FieldDeclaration) && member.Modifiers.Any(mod => mod.IsKind(SyntaxKind.StaticKeyword)) && !member.Modifiers.Any(mod => mod.IsKind(SyntaxKind.ReadOnlyKeyword)))
                 .Cast<FieldDeclarationSyntax>()
                 .SelectMany(field => GetFieldInfo(field, semanticModel))
                 .ToImmutableList();
         }
 
         /// <summary>
-        /// One declaration such as "readonly int a = 1, b;" yields one entry per variable, all
+        /// One declaration such as "static int a = 1, b;" yields one entry per variable, all
         /// sharing the declared type's namespace.
         /// </summary>
         private static IEnumerable<ReloadFieldInfo> GetFieldInfo(FieldDeclarationSyntax field, SemanticModel semanticModel)

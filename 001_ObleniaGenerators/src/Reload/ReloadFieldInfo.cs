@@ -1,7 +1,7 @@
 namespace Oblenia.Generators.Reload
 {
     /// <summary>
-    /// Holds one read-only field as source text, not as symbols, so instances carry no compilation
+    /// Holds one static field as source text, not as symbols, so instances carry no compilation
     /// state.
     /// </summary>
     public class ReloadFieldInfo

@@ -103,7 +103,7 @@ namespace Oblenia.Generators.Reload
             {
                 // Generation errors surface as one error diagnostic holding the exception text.
                 var exception = Diagnostic.Create("ReloadGen", "category",
-                    e.ToString(), DiagnosticSeverity.Error, DiagnosticSeverity.Error, true, 3);
+                    e.ToString(), DiagnosticSeverity.Error, DiagnosticSeverity.Error, true, 0);
                 ctx.ReportDiagnostic(exception);
             }
         }
@@ -112,15 +112,7 @@ namespace Oblenia.Generators.Reload
         {
             // Declared internal, so each consuming assembly gets its own copy without type
             // conflicts.
-            context.AddSource("ReloadAttribute.g.cs", SourceText.From(@"
-using System;
-
-namespace Oblenia.Generators
-{
-    [AttributeUsage(AttributeTargets.Class)]
-    internal class ReloadAttribute : Attribute {}
-}
-", Encoding.UTF8));
+            context.AddSource("ReloadAttribute.g.cs", SourceText.From(AttributeText.ReloadAttribute, Encoding.UTF8));
         }
 
         /// <summary>
