@@ -57,8 +57,7 @@ internal static class Harness
     }
 
     /// <summary>
-    /// Every analyzer of both parts on the generated compilation, each diagnostic as its id and the
-    /// text it points at.
+    /// Every analyzer of both parts on the generated compilation.
     /// </summary>
     public static ImmutableArray<Diagnostic> Analyze(string source) => Analyze(CSharpSyntaxTree.ParseText(source));
 
@@ -70,6 +69,9 @@ internal static class Harness
         return Generate(tree).Output.WithAnalyzers(analyzers).GetAnalyzerDiagnosticsAsync().Result;
     }
 
+    /// <summary>
+    /// Each diagnostic as its id and the text it points at, in source order.
+    /// </summary>
     public static string[] Located(ImmutableArray<Diagnostic> diagnostics) =>
         diagnostics
             .OrderBy(diagnostic => diagnostic.Location.SourceSpan.Start)
