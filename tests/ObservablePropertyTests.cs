@@ -21,6 +21,23 @@ namespace Game.Units
     {
         [ObservableProperty(false)] private int health;
         [ObservableProperty(false)] private System.Text.StringBuilder log;
+        [ObservableProperty(false)] private Point position;
+    }
+    public struct Point : System.IEquatable<Point>
+    {
+        public int X;
+        public bool Equals(Point other) => X == other.X;
+    }
+    public partial class Slot<T>
+    {
+        [ObservableProperty(false)] private T item;
+    }
+}", @"
+namespace Game.Menu
+{
+    public partial class Player
+    {
+        [Oblenia.Generators.ObservableProperty(false)] private int health;
     }
 }");
         Assert.Empty(diagnostics);
@@ -67,12 +84,12 @@ public partial class Player
     [Fact]
     public void FailureIsReportedAsOneError()
     {
-        const string player = @"
-    public partial class Player
-    {
-        [Oblenia.Generators.ObservableProperty(false)] private int health;
-    }";
-        var (_, diagnostics) = Harness.Generate("namespace A {" + player + "}", "namespace B {" + player + "}");
+        var (_, diagnostics) = Harness.Generate(@"
+public partial class Player
+{
+    [Oblenia.Generators.ObservableProperty(false)] private int health;
+    [Oblenia.Generators.ObservableProperty(false)] private int _health;
+}");
 
         var error = Assert.Single(diagnostics);
         Assert.Equal("ObservableProperty", error.Id);

@@ -68,9 +68,9 @@ namespace Oblenia.Generators
                 foreach (var obs in observables)
                 {
                     var generated = ObservablePropertyText.GetObservableProperty(obs);
-                    // Hint names combine type and property, so two same-named types in different
-                    // namespaces would collide and throw.
-                    ctx.AddSource($"{obs.ContainingType}.{obs.PropertyName}.g.cs",
+                    // Hint names combine namespace, type and property, so same-named types in
+                    // different namespaces don't collide; a hint name can't hold < or >.
+                    ctx.AddSource($"{obs.ContainingNamespace}.{obs.ContainingType.Replace('<', '{').Replace('>', '}')}.{obs.PropertyName}.g.cs",
                         SourceText.From(generated, Encoding.UTF8));
                 }
             }

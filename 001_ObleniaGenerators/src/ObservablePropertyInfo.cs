@@ -25,7 +25,8 @@ namespace Oblenia.Generators
 
         public ObservablePropertyInfo(IFieldSymbol field, INamedTypeSymbol type, bool privateSetter)
         {
-            ContainingType = type.Name;
+            // With its type parameters, e.g. "Slot<T>", so a generic class gets the same partial.
+            ContainingType = type.ToDisplayString(SymbolDisplayFormat.MinimallyQualifiedFormat);
             ContainingNamespace = type.ContainingNamespace?.ToDisplayString();
             // The global namespace displays as this placeholder; nulling it makes the template
             // skip the namespace block.
@@ -53,7 +54,8 @@ namespace Oblenia.Generators
             
             bool isEquitable = type.AllInterfaces
                 .Any(iFace => iFace.OriginalDefinition.ToString() == "System.IEquatable<T>");
-            return isEquitable;
+            // IEquatable<T> alone gives no == operator, so the type must declare one as well.
+            return isEquitable && type.GetMembers("op_Equality").Any();
         }
     }
 }

@@ -43,8 +43,8 @@ namespace Oblenia.Generators
     }
     
     /// <summary>
-    /// Equatable and special types compare with ==, others fall back to the static object.Equals,
-    /// which also holds while the stored field is null.
+    /// Special types and equatable types that declare == compare with ==, others fall back to the
+    /// static object.Equals, which also holds while the stored field is null.
     /// </summary>
     private static string ToEqualityString(string name, bool isEquatable)
     {
