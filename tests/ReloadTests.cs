@@ -37,12 +37,28 @@ namespace Game.Core
         public const int Max = 5;
         public int round = 1;
     }
+}", @"
+namespace Game.Core
+{
+    public partial class Score
+    {
+        public static int bonus = 2;
+    }
+}", @"
+namespace Game.Menu
+{
+    [Oblenia.Generators.Reload]
+    public partial class Score
+    {
+        public static int total;
+    }
 }");
         Assert.Empty(diagnostics);
         var type = Harness.Load(output).GetType("Game.Core.Score")!;
         var score = Activator.CreateInstance(type)!;
         type.GetField("total")!.SetValue(null, 42);
         type.GetField("lastPlayer")!.SetValue(null, "Ada");
+        type.GetField("bonus")!.SetValue(null, 5);
         type.GetField("round")!.SetValue(score, 3);
 
         type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
@@ -51,6 +67,7 @@ namespace Game.Core
 
         Assert.Equal(10, type.GetField("total")!.GetValue(null));
         Assert.Null(type.GetField("lastPlayer")!.GetValue(null));
+        Assert.Equal(2, type.GetField("bonus")!.GetValue(null));
         Assert.Equal(99, type.GetField("limit")!.GetValue(null));
         Assert.Equal(3, type.GetField("round")!.GetValue(score));
     }
@@ -58,8 +75,8 @@ namespace Game.Core
     [Fact]
     public void FailureIsReportedAsOneError()
     {
-        const string score = " [Oblenia.Generators.Reload] public partial class Score { public static int total; } }";
-        var (_, diagnostics) = Harness.Generate("namespace A {" + score, "namespace B {" + score);
+        const string score = "[Oblenia.Generators.Reload] public partial class Score { }";
+        var (_, diagnostics) = Harness.Generate(score, score);
 
         var error = Assert.Single(diagnostics);
         Assert.Equal("ReloadGen", error.Id);

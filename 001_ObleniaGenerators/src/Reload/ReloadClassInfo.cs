@@ -19,12 +19,12 @@ namespace Oblenia.Generators.Reload
             // The full dotted namespace, such as "A.B"; the global namespace gives an empty name.
             Namespace = symbol.ContainingNamespace.IsGlobalNamespace ? "" : symbol.ContainingNamespace.ToDisplayString();
             AccessModifier = symbol.DeclaredAccessibility.ToString();
-            // Only static fields that a static method can assign are kept, in declaration order:
-            // readonly and const fields are left out.
-            ReloadFields = classDeclaration.Members
+            // Only static fields that a static method can assign are kept, in declaration order and
+            // from every part of a partial class: readonly and const fields are left out.
+            ReloadFields = symbol.DeclaringSyntaxReferences.Select(part => part.GetSyntax()).OfType<ClassDeclarationSyntax>().SelectMany(part => part.Members)
                 .Where(member => member.IsKind(SyntaxKind.FieldDeclaration) && member.Modifiers.Any(mod => mod.IsKind(SyntaxKind.StaticKeyword)) && !member.Modifiers.Any(mod => mod.IsKind(SyntaxKind.ReadOnlyKeyword)))
                 .Cast<FieldDeclarationSyntax>()
-                .SelectMany(field => GetFieldInfo(field, semanticModel))
+                .SelectMany(field => GetFieldInfo(field, semanticModel.Compilation.GetSemanticModel(field.SyntaxTree)))
                 .ToImmutableList();
         }
 

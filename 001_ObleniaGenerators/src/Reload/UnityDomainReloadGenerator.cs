@@ -95,7 +95,7 @@ namespace Oblenia.Generators.Reload
                     // UnityEngine is inserted last so it ends up first, providing the
                     // RuntimeInitializeOnLoadMethod attribute.
                     sb.Insert(0, "using UnityEngine;\n");
-                    ctx.AddSource($"{cls.Name}.Reload.g.cs", SourceText.From(sb.ToString(), Encoding.UTF8));
+                    ctx.AddSource($"{cls.Namespace}.{cls.Name}.Reload.g.cs", SourceText.From(sb.ToString(), Encoding.UTF8));
                     sb.Clear();
                 }
             }
