@@ -13,7 +13,7 @@ namespace Oblenia.Generators.Reload
         public string Namespace { get; }
         public string AccessModifier { get; }
         public ImmutableList<ReloadFieldInfo> ReloadFields { get; }
-        public ReloadClassInfo(ITypeSymbol symbol, ClassDeclarationSyntax classDeclaration, SemanticModel semanticModel)
+        public ReloadClassInfo(ITypeSymbol symbol, SemanticModel semanticModel)
         {
             Name = symbol.Name;
             // The full dotted namespace, such as "A.B"; the global namespace gives an empty name.

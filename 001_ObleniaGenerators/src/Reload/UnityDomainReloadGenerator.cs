@@ -18,8 +18,8 @@ namespace Oblenia.Generators.Reload
         public void Initialize(IncrementalGeneratorInitializationContext context)
         {
             context.RegisterPostInitializationOutput(PostInitOutput);
-            // Only classes bearing the emitted attribute are collected; non-class targets produce
-            // a null declaration in the info.
+            // Only classes bearing the emitted attribute are collected; the info reads the fields
+            // of every class declaration of the target.
             IncrementalValueProvider<ImmutableArray<ReloadClassInfo>> gen = context.SyntaxProvider
                 .ForAttributeWithMetadataName("Oblenia.Generators.ReloadAttribute", 
                     IsGenerationTarget, GetTarget)
@@ -35,10 +35,9 @@ namespace Oblenia.Generators.Reload
 
         private ReloadClassInfo GetTarget(GeneratorAttributeSyntaxContext ctx, CancellationToken token)
         {
-            var classDeclaration = ctx.TargetNode as ClassDeclarationSyntax;
             var typeSymbol = ctx.TargetSymbol as ITypeSymbol;
             var model = ctx.SemanticModel;
-            return new ReloadClassInfo(typeSymbol, classDeclaration, model);
+            return new ReloadClassInfo(typeSymbol, model);
         }
 
         private void GenerateSource(SourceProductionContext ctx, ImmutableArray<ReloadClassInfo> classes)
