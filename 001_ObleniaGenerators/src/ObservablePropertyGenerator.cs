@@ -76,9 +76,9 @@ namespace Oblenia.Generators
             }
             catch (Exception e)
             {
-                var exception = Diagnostic.Create("ObservableProperty", "Oblenia.Generators",
+                var diag = Diagnostic.Create("ObservableProperty", "Oblenia.Generators",
                     e.ToString(), DiagnosticSeverity.Error, DiagnosticSeverity.Error, true, 0);
-                ctx.ReportDiagnostic(exception);
+                ctx.ReportDiagnostic(diag);
             }
         }
 

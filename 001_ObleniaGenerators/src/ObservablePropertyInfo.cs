@@ -52,10 +52,10 @@ namespace Oblenia.Generators
             if (type.SpecialType != SpecialType.None) // eg. int, bool
                 return true;
             
-            bool isEquitable = type.AllInterfaces
+            bool isEquatable = type.AllInterfaces
                 .Any(iFace => iFace.OriginalDefinition.ToString() == "System.IEquatable<T>");
             // IEquatable<T> alone gives no == operator, so the type must declare one as well.
-            return isEquitable && type.GetMembers("op_Equality").Any();
+            return isEquatable && type.GetMembers("op_Equality").Any();
         }
     }
 }

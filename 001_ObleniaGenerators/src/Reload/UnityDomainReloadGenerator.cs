@@ -101,9 +101,9 @@ namespace Oblenia.Generators.Reload
             catch (Exception e)
             {
                 // Generation errors surface as one error diagnostic holding the exception text.
-                var exception = Diagnostic.Create("ReloadGen", "category",
+                var diag = Diagnostic.Create("ReloadGen", "category",
                     e.ToString(), DiagnosticSeverity.Error, DiagnosticSeverity.Error, true, 0);
-                ctx.ReportDiagnostic(exception);
+                ctx.ReportDiagnostic(diag);
             }
         }
 
