@@ -28,21 +28,21 @@ internal class ObservablePropertyAnalyzer : DiagnosticAnalyzer
         ctx.ConfigureGeneratedCodeAnalysis(GeneratedCodeAnalysisFlags.ReportDiagnostics);
         ctx.EnableConcurrentExecution();
 
-        ctx.RegisterSymbolAction(AnalyzeType, SymbolKind.Field);
+        ctx.RegisterSymbolAction(AnalyzeField, SymbolKind.Field);
     }
 
     /// <summary>
     /// Runs once per field; fields without the attribute exit before the cast below, which relies
     /// on the Field registration.
     /// </summary>
-    private static void AnalyzeType(SymbolAnalysisContext ctx)
+    private static void AnalyzeField(SymbolAnalysisContext ctx)
     {
         var sym = ctx.Symbol;
 
         if (!sym.GetAttributes().Any(x => x.AttributeClass?.Name == AttributeName))
             return;
 
-        var cds = sym.ContainingType;
+        var containingType = sym.ContainingType;
         var field = (IFieldSymbol) sym;
 
         if (field.IsReadOnly)
@@ -71,7 +71,7 @@ internal class ObservablePropertyAnalyzer : DiagnosticAnalyzer
 
         // A class split across files has one reference per declaration, and each non-partial one
         // is reported separately; struct and record declarations are skipped.
-        foreach (var declaringSyntaxReference in cds.DeclaringSyntaxReferences)
+        foreach (var declaringSyntaxReference in containingType.DeclaringSyntaxReferences)
         {
             if (declaringSyntaxReference.GetSyntax() is not ClassDeclarationSyntax syntax)
                 continue;
@@ -81,7 +81,7 @@ internal class ObservablePropertyAnalyzer : DiagnosticAnalyzer
                 var diag = Diagnostic.Create(
                     AnalyzerDiagnostics.MustBePartial,
                     syntax.Identifier.GetLocation(),
-                    cds.Name
+                    containingType.Name
                 );
 
                 ctx.ReportDiagnostic(diag);
