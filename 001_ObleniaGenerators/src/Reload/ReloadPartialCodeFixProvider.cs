@@ -62,11 +62,11 @@ namespace Oblenia.Generators.Reload
         private static ClassDeclarationSyntax FindClassDeclaration(Diagnostic makePartial, SyntaxNode root)
         {
             TextSpan diagSpan = makePartial.Location.SourceSpan;
-            SyntaxNode? syntaxRoot = root.FindToken(diagSpan.Start).Parent;
-            if (syntaxRoot == null)
+            SyntaxNode? node = root.FindToken(diagSpan.Start).Parent;
+            if (node == null)
                 return null!;
 
-            return syntaxRoot.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First();
+            return node.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First();
         }
 
         /// <summary>

@@ -83,8 +83,8 @@ namespace Oblenia.Generators.Reload
                     {
                         // HashSet removes duplicate namespaces so each using directive appears
                         // once; blank ones are filtered.
-                        var hashSet = new HashSet<string>(cls.ReloadFields.Select(x => x.TypeNameSpace).Where(x => !string.IsNullOrWhiteSpace(x)));
-                        foreach (string name in hashSet)
+                        var namespaces = new HashSet<string>(cls.ReloadFields.Select(x => x.TypeNameSpace).Where(x => !string.IsNullOrWhiteSpace(x)));
+                        foreach (string name in namespaces)
                         {
                             // Usings go at index 0, ahead of the namespace line, as C# requires.
                             sb.Insert(0, "using " + name + ";\n");
